@@ -208,7 +208,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     if (modemFCV0SetReq != null)
                     {
                         // Header is 1(UDF version) + 2(pkt length) + 1(message ID) + 1(Family ID) + 1(FCV) + 1(Header Checksum)
-                        // 7 + 1(Config ID) + config payload + 2(Payload CRC)
+                        // 7 + 1(Config ID) + config payload + 2(Payload CRC16, v1/v2) or 4(Payload CRC32, v3)
                         int packetSize = HeaderOffset;
 
                         //Payload size depends on the three strings passed here
@@ -217,7 +217,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
 
                         // Counts the Config ID byte. Each string then adds its ASCII length plus
                         // one terminating zero. Example: APN "ab", user "u", password "" gives 1 +
-                        // 3 + 2 + 1 = 7 payload bytes, and the packet is 7 + 7 + 2 = 16 bytes.
+                        // 3 + 2 + 1 = 7 payload bytes, and the v1/v2 packet is 7 + 7 + 2 = 16 bytes.
                         payloadSize++;
                         string apnName = modemFCV0SetReq.AccessPointName;
                         // A null AccessPointName, Username or Password throws here. The exception
@@ -231,7 +231,16 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                         packetSize = packetSize + payloadSize;
 
                         // Payload CRC
-                        packetSize = packetSize + 2;
+                        switch (udfMajorVersion)
+                        {
+                            case (byte)1:
+                            case (byte)2:
+                                packetSize = packetSize + 2;
+                                break;
+                            case (byte)3:
+                                packetSize = packetSize + 4;
+                                break;
+                        }
 
                         // The size must be fully computed before this point, because the length
                         // field is written right after the version byte.
@@ -278,11 +287,22 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                         packetData.Add(0);
 
                         // Payload CRC
-                        ushort payloadCRC = Checksum.CRC16(packetData, HeaderOffset, payloadSize);
                         // The CRC range starts at HeaderOffset and spans payloadSize bytes, so it
                         // covers the Config ID, all three strings and their zero terminators.
-                        byte[] payloadCRCBytes = byteManipulator.UintToTwoByte(payloadCRC);
-                        packetData.AddRange(payloadCRCBytes);
+                        switch (udfMajorVersion)
+                        {
+                            case (byte)1:
+                            case (byte)2:
+                                ushort payloadCRC = Checksum.CRC16(packetData, HeaderOffset, payloadSize);
+                                byte[] payloadCRCBytes = byteManipulator.UintToTwoByte(payloadCRC);
+                                packetData.AddRange(payloadCRCBytes);
+                                break;
+                            case (byte)3:
+                                uint payloadCRC32 = Crc32.ComputeCRC(packetData, HeaderOffset, payloadSize);
+                                byte[] payloadCRCBytes32 = byteManipulator.UintToFourByte(payloadCRC32);
+                                packetData.AddRange(payloadCRCBytes32);
+                                break;
+                        }
 
                         retVal = true;
                     }

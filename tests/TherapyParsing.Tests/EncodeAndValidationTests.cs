@@ -30,6 +30,8 @@ namespace TherapyParsing.Tests
             List<byte> packet;
             Assert.True(DataEncodeDecode.EncodeSetConfigRequest(1, 0x10, 2, settings, out packet));
             Assert.Equal(new byte[] { 1, 16, 0, 5, 0x10, 2, 40, 1, 97, 98, 0, 117, 0, 0, 0xB0, 0x3D }, packet);
+            Assert.True(DataEncodeDecode.EncodeSetConfigRequest(3, 0x10, 2, settings, out packet));
+            Assert.Equal(new byte[] { 3, 18, 0, 5, 0x10, 2, 44, 1, 97, 98, 0, 117, 0, 0, 0xA3, 0x86, 0x7B, 0x49 }, packet);
             settings.Password = null;
             Assert.False(DataEncodeDecode.EncodeSetConfigRequest(1, 0x10, 2, settings, out packet));
         }
