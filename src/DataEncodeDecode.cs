@@ -65,11 +65,11 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     // appended by the second switch below.
                     switch (udfMajorVersion)
                     {
-                        case (byte)1:
-                        case (byte)2:
+                        case 1:
+                        case 2:
                             packetSize = 10;
                             break;
-                        case (byte)3:
+                        case 3:
                             packetSize = 12;
                             break;
                         // Not reachable after the 1..3 range check. It stays as a guard in case
@@ -107,15 +107,15 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
 
                     switch (udfMajorVersion)
                     {
-                        case (byte)1:
-                        case (byte)2:
+                        case 1:
+                        case 2:
                             // For a get request the payload is only the Config ID, so the CRC is
                             // taken over that single byte.
                             ushort payloadCRC = Checksum.CRC16(new List<byte> { configParam });
                             byte[] payloadCRCBytes = byteManipulator.UintToTwoByte(payloadCRC);
                             packetData.AddRange(payloadCRCBytes);
                             break;
-                        case (byte)3:
+                        case 3:
                             uint payloadCRC32 = Crc32.ComputeCRC(new List<byte> { configParam });
                             byte[] payloadCRCBytes32 = byteManipulator.UintToFourByte(payloadCRC32);
                             packetData.AddRange(payloadCRCBytes32);
@@ -233,11 +233,11 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                         // Payload CRC
                         switch (udfMajorVersion)
                         {
-                            case (byte)1:
-                            case (byte)2:
+                            case 1:
+                            case 2:
                                 packetSize = packetSize + 2;
                                 break;
-                            case (byte)3:
+                            case 3:
                                 packetSize = packetSize + 4;
                                 break;
                         }
@@ -291,13 +291,13 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                         // covers the Config ID, all three strings and their zero terminators.
                         switch (udfMajorVersion)
                         {
-                            case (byte)1:
-                            case (byte)2:
+                            case 1:
+                            case 2:
                                 ushort payloadCRC = Checksum.CRC16(packetData, HeaderOffset, payloadSize);
                                 byte[] payloadCRCBytes = byteManipulator.UintToTwoByte(payloadCRC);
                                 packetData.AddRange(payloadCRCBytes);
                                 break;
-                            case (byte)3:
+                            case 3:
                                 uint payloadCRC32 = Crc32.ComputeCRC(packetData, HeaderOffset, payloadSize);
                                 byte[] payloadCRCBytes32 = byteManipulator.UintToFourByte(payloadCRC32);
                                 packetData.AddRange(payloadCRCBytes32);
@@ -330,7 +330,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                 ByteManipulator byteManipulator = new ByteManipulator(true);
                 if ((1 <= udfMajorVersion) && (udfMajorVersion <= 3))
                 {
-                    int packetSize = (HeaderOffset);
+                    int packetSize = HeaderOffset;
 
                     // Example: a 5-byte payload gives payloadSize 6 (Config ID included). For v3
                     // the packet is then 7 + 6 + 4 = 17 bytes.
@@ -343,11 +343,11 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     //Additional bytes for payload CRC
                     switch (udfMajorVersion)
                     {
-                        case (byte)1:
-                        case (byte)2:
+                        case 1:
+                        case 2:
                             packetSize = packetSize + 2;
                             break;
-                        case (byte)3:
+                        case 3:
                             packetSize = packetSize + 4;
                             break;
                     }
@@ -379,15 +379,15 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     // Payload CRC
                     switch (udfMajorVersion)
                     {
-                        case (byte)1:
-                        case (byte)2:
+                        case 1:
+                        case 2:
                             // The range covers the Config ID plus the caller's payload bytes. The
                             // header and its checksum are excluded.
                             ushort payloadCRC = Checksum.CRC16(packetData, HeaderOffset, payloadSize);
                             byte[] payloadCRCBytes = byteManipulator.UintToTwoByte(payloadCRC);
                             packetData.AddRange(payloadCRCBytes);
                             break;
-                        case (byte)3:
+                        case 3:
                             uint payloadCRC32 = Crc32.ComputeCRC(packetData, HeaderOffset, payloadSize);
                             byte[] payloadCRCBytes32 = byteManipulator.UintToFourByte(payloadCRC32);
                             packetData.AddRange(payloadCRCBytes32);
@@ -544,7 +544,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     PerformanceCheckCodeV1ParseResult = PerformanceCheckCodeParser.ParsePerformanceCheckCodeBlock(performanceCheckCodeVBytes, PerformanceCheckVersion.V1);
                     if (PerformanceCheckCodeV1ParseResult.Status != PerformanceCheckParsingStatus.Success)
                     {
-                        Encore.Logger.Log.LogError(string.Format("An error encountered while decoding Performance Check Code. Obfuscated PerformanceCheck code was : {0}, ErrorCode : {1} ",
+                        Log.LogError(string.Format("An error encountered while decoding Performance Check Code. Obfuscated PerformanceCheck code was : {0}, ErrorCode : {1} ",
                                      performanceCheckCode,
                                     PerformanceCheckCodeV1ParseResult.Status), typeof(DataEncodeDecode));
                     }

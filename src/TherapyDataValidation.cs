@@ -203,7 +203,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
             }
 
             var packetLengthBytes = byteManipulator.UintToTwoByte((uint)packetLength);
-            packetLengthBytes.CopyTo(Header, (int)1);
+            packetLengthBytes.CopyTo(Header, 1);
             // Little Endian Major Minor version. Always 0x0000 0x0400
             Header[3] = 0x00;
             Header[4] = 0x04;
@@ -235,7 +235,7 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
 
             // The CRC covers everything after the 16-byte header: the data format header plus the
             // payload. It is appended last, so it sits outside its own range.
-            var checkSum = byteManipulator.UintToTwoByte((uint)Checksum.CRC16(packet, Header.Length, packet.Count - Header.Length));
+            var checkSum = byteManipulator.UintToTwoByte(Checksum.CRC16(packet, Header.Length, packet.Count - Header.Length));
             packet.AddRange(checkSum);
 
             return packet.ToArray();
