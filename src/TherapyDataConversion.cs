@@ -252,8 +252,8 @@ namespace Zentevik.Obtedex.TherapyParsing.Main
                     TherapyDataValidation.ValidateIDeviceDataFormat(iddf);
 
                     // Convert the IDeviceForm into a PatientTherapyDeviceData
-                    var dlSCNew = ConvertIDeviceDataFormatToTherapyDeviceData(iddf);
-                    ptd = dlSCNew.PTD;
+                    var dlXmlNew = ConvertIDeviceDataFormatToTherapyDeviceData(iddf);
+                    ptd = dlXmlNew.PTD;
                     ptd.DownloadInteractionID = rawData.InteractionID;
                     ptd.TransportSource = rawData.TransportType;
                     ptd.SerialNumber = rawData.SerialNumber;
